@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Both Unity callbacks are empty, so this component has no effect.
+/// </summary>
+public class MouseLook : MonoBehaviour
+{
+	
+	void Start ()
+	{
+		
+	}
+	
+	void Update ()
+	{
+		 	
+	}
+}
