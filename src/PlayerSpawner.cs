@@ -25,11 +25,12 @@ public class PlayerSpawner : MonoBehaviour {
 	public GameObject UpdateUI;
 	public Text MHText, DGText, SGText;
 	public GameObject[] ObjectPickups;
+	public string Host = "203.0.113.10";
 	private bool shooting = false;
 
 	void Start () {
 		ps = this;
-		posSocket = new SocketServer(25665);
+		posSocket = new SocketServer(Host, 25665);
 	}
 
 	void OnApplicationQuit () {
@@ -160,7 +161,7 @@ public class PlayerSpawner : MonoBehaviour {
 					int pickup;
 					if(GameObject.Find ("Obj"+sstr [2]) == null && int.TryParse(sstr [1], out pickup) && pickup >= 0 && pickup < ObjectPickups.Length) {
 						Vector3 vect = new Vector3 (float.Parse (sstr [3]), float.Parse (sstr [4]), float.Parse (sstr [5]));
-						Instantiate(ObjectPickups[pickup], vect, Quaternion.identity);
+						Instantiate(ObjectPickups[pickup], vect, Quaternion.identity).name = "Obj" + sstr [2];
 					}
 				}
 			}
@@ -177,10 +178,11 @@ public class PlayerSpawner : MonoBehaviour {
 		private StreamWriter theWriter;
 		private StreamReader theReader;
 		private int Port;
-		private string Host = "203.0.113.10";
+		private string Host;
 		public bool connectRun = true;
 
-		public SocketServer(int port) {
+		public SocketServer(string host, int port) {
+			Host = host;
 			Port = port;
 			new Thread(new ThreadStart(setupSocket)).Start();
 		}

@@ -69,6 +69,7 @@ public class PlayerInput : MonoBehaviour
 			}
 				
 				StartCoroutine (cameraControl ());
+				expSpawner.CUpdate ();
 		}
 		yield return null;
 	}
