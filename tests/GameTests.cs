@@ -22,6 +22,7 @@ public class GameTests : IDisposable {
 	readonly GameObject tank;
 	readonly Transform tower;
 	readonly PlayerStats stats;
+	readonly ExpPointsSpawner spawner;
 
 	public GameTests () {
 		Console.SetOut (log);
@@ -30,7 +31,8 @@ public class GameTests : IDisposable {
 		listener.Start ();
 		Program.Register ();
 		Application.LoadLevel ("Game");
-		GameObject.Find ("ExpPointerSpawner").GetComponent<ExpPointsSpawner> ().MaxObject = 0;
+		spawner = GameObject.Find ("ExpPointerSpawner").GetComponent<ExpPointsSpawner> ();
+		spawner.MaxObject = 0;
 		var accept = listener.AcceptTcpClientAsync ();
 		Run (() => accept.IsCompleted && PlayerInput.thisObj);
 		// One frame more: the tank's first FixedUpdate turns its tower.
@@ -89,7 +91,7 @@ public class GameTests : IDisposable {
 		Assert.InRange (tank.transform.position.x, -50, 50);
 		Assert.InRange (tank.transform.position.y, -50, 50);
 		Assert.True (canvas.activeSelf);
-		GameObject.Find ("ExpPointerSpawner").GetComponent<ExpPointsSpawner> ().MaxObject = 2;
+		spawner.MaxObject = 2;
 		send.WriteLine ("pp/2/0/0/0");
 		Run (() => GameObject.Find ("Player2") && GameObject.FindGameObjectsWithTag ("ExpPoint").Length == 2);
 		server.Close ();
@@ -191,7 +193,6 @@ public class GameTests : IDisposable {
 
 	[Fact]
 	public void ExpPointsFillTheirSlotsShowTheirHealthAndGiveExpWhenShot () {
-		var spawner = GameObject.Find ("ExpPointerSpawner").GetComponent<ExpPointsSpawner> ();
 		spawner.MaxObject = 3;
 		Frames (5);
 		var points = GameObject.FindGameObjectsWithTag ("ExpPoint");
@@ -226,19 +227,19 @@ public class GameTests : IDisposable {
 
 	[Fact]
 	public void UpgradesSpendLevelsWithinTheirCaps () {
-		var spawner = GameObject.Find ("PlayerSpawner");
+		var players = GameObject.Find ("PlayerSpawner");
 		stats.lvl = 4;
 		Frames (1);
 		var panel = GameObject.Find ("UpdateUI");
 		foreach (var i in new [] { 1, 2, 3 })
-			spawner.SendMessage ("UpdateStats", i);
+			players.SendMessage ("UpdateStats", i);
 		Frames (1);
 		Assert.Equal (("Max health: 1/10", "Gun Damage: 1/10", "Gun Speed: 1/10"),
 			(GameObject.Find ("MHText").GetComponent<Text> ().text, GameObject.Find ("DGText").GetComponent<Text> ().text, GameObject.Find ("SGText").GetComponent<Text> ().text));
 		stats.maxHealth = 600;
-		spawner.SendMessage ("UpdateStats", 1);
-		spawner.SendMessage ("UpdateStats", 2);
-		spawner.SendMessage ("UpdateStats", 2);
+		players.SendMessage ("UpdateStats", 1);
+		players.SendMessage ("UpdateStats", 2);
+		players.SendMessage ("UpdateStats", 2);
 		Frames (1);
 		Assert.False (panel.activeSelf);
 		Assert.Equal ((600, 30, 50f, 4), (stats.maxHealth, stats.ShootDMG, stats.ShootSpeed, stats.updates));
