@@ -16,7 +16,7 @@ public static class Program {
 			if (words.Length < 2)
 				continue;
 			if (words [0] == "axis")
-				CF2Input.axes [words [1]] = float.Parse (words [2]);
+				CF2Input.axes [string.Join (" ", words [1..^1])] = float.Parse (words [^1]);
 			else if (words [0] == "key" && words [2] == "1")
 				CF2Input.keys.Add (Enum.Parse<KeyCode> (words [1]));
 			else if (words [0] == "key")
