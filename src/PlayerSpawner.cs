@@ -3,6 +3,8 @@ using System.Collections;
 using System.Net.Sockets;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Globalization;
 using UnityEngine.UI;
 
 public class PlayerSpawner : MonoBehaviour {
@@ -77,6 +79,7 @@ public class PlayerSpawner : MonoBehaviour {
 		Player.GetComponent<PlayerInput>().ItsMy();
 		plTower = Player.transform.FindChild("towerObj").gameObject;
 		plstats = PlayerInput.myPlayer;
+		StopAllCoroutines();
 		StartCoroutine(SyncServer());
 		StartCoroutine(posSocket.readSocket ());
 	}
@@ -92,7 +95,7 @@ public class PlayerSpawner : MonoBehaviour {
 			if (posSocket.mySocket != null && posSocket.mySocket.Connected) {
 				Vector3 p = Player.transform.position;
 				Quaternion q = plTower.transform.rotation;
-				string mess = "p/" + p.x + "/" + p.y + "/" + p.z + "/" + q.eulerAngles.z + "]";
+				string mess = System.FormattableString.Invariant($"p/{p.x}/{p.y}/{p.z}/{q.eulerAngles.z}]");
 				if(shooting) {
 					yield return new WaitForSeconds(0.001f);
 					mess += "st/]";
@@ -117,7 +120,7 @@ public class PlayerSpawner : MonoBehaviour {
 		try {
 		if (sstr.Length != 0) {
 				if (sstr [0].Equals ("pp") && sstr.Length >= 5) {
-						Vector3 vect = new Vector3 (float.Parse (sstr [2]), float.Parse (sstr [3]), float.Parse (sstr [4]));
+						Vector3 vect = new Vector3 (float.Parse (sstr [2], CultureInfo.InvariantCulture), float.Parse (sstr [3], CultureInfo.InvariantCulture), float.Parse (sstr [4], CultureInfo.InvariantCulture));
 						if (GameObject.Find ("Player" + sstr [1]) == null) {
 								GameObject obj = Instantiate (myPlayer, vect, Quaternion.identity) as GameObject;
 								obj.name = "Player" + sstr [1];
@@ -125,7 +128,7 @@ public class PlayerSpawner : MonoBehaviour {
 							GameObject obj = GameObject.Find ("Player" + sstr [1]);
 							obj.transform.position = vect;
 							if (sstr.Length >= 6) {
-								obj.transform.GetChild(0).rotation = Quaternion.Euler(new Vector3(0f, 0f,  float.Parse (sstr [5])));
+								obj.transform.GetChild(0).rotation = Quaternion.Euler(new Vector3(0f, 0f,  float.Parse (sstr [5], CultureInfo.InvariantCulture)));
 							}
 						}
 				}
@@ -160,7 +163,7 @@ public class PlayerSpawner : MonoBehaviour {
 				if (sstr [0].Equals ("mp") && sstr.Length >= 6) {
 					int pickup;
 					if(GameObject.Find ("Obj"+sstr [2]) == null && int.TryParse(sstr [1], out pickup) && pickup >= 0 && pickup < ObjectPickups.Length) {
-						Vector3 vect = new Vector3 (float.Parse (sstr [3]), float.Parse (sstr [4]), float.Parse (sstr [5]));
+						Vector3 vect = new Vector3 (float.Parse (sstr [3], CultureInfo.InvariantCulture), float.Parse (sstr [4], CultureInfo.InvariantCulture), float.Parse (sstr [5], CultureInfo.InvariantCulture));
 						Instantiate(ObjectPickups[pickup], vect, Quaternion.identity).name = "Obj" + sstr [2];
 					}
 				}
@@ -177,6 +180,7 @@ public class PlayerSpawner : MonoBehaviour {
 		public NetworkStream theStream;
 		private StreamWriter theWriter;
 		private StreamReader theReader;
+		private Task<string> nextLine;
 		private int Port;
 		private string Host;
 		public bool connectRun = true;
@@ -191,10 +195,11 @@ public class PlayerSpawner : MonoBehaviour {
 			while (connectRun) {
 				if (mySocket == null || !mySocket.Connected) {
 					try {
-						mySocket = new TcpClient(Host, Port);
-						theStream = mySocket.GetStream();
+						TcpClient client = new TcpClient(Host, Port);
+						theStream = client.GetStream();
 						theWriter = new StreamWriter(theStream);
 						theReader = new StreamReader(theStream);
+						mySocket = client;
 						Debug.Log("Connected");
 					} catch (System.Exception e) {
 						mySocket = null;
@@ -212,8 +217,12 @@ public class PlayerSpawner : MonoBehaviour {
 
 		public IEnumerator readSocket() {
 			while (connectRun) {
-				if (theStream.DataAvailable) {
-					PlayerSpawner.ps.GetMessage(theReader.ReadLine());
+				if (nextLine == null) {
+					nextLine = theReader.ReadLineAsync();
+				}
+				if (nextLine.IsCompleted) {
+					PlayerSpawner.ps.GetMessage(nextLine.IsFaulted ? null : nextLine.Result);
+					nextLine = null;
 				}
 				yield return new WaitForSeconds(0.0001f);
 			}

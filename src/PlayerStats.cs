@@ -32,7 +32,7 @@ public class PlayerStats : MonoBehaviour {
 			if(health > maxHealth) {
 				health = maxHealth;
 			}
-			if (health < 0 && this.gameObject != null) {
+			if (health <= 0 && this.gameObject != null) {
 				Destroy (this.gameObject);
 				if(this.gameObject.GetComponent<PlayerInput>().control) {
 					AppodealAds.Unity.Api.Appodeal.show(131); 

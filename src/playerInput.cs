@@ -78,8 +78,8 @@ public class PlayerInput : MonoBehaviour
 		if (gameObject.GetComponent<PlayerStats> ().ShootCurrentSpeed >= gameObject.GetComponent<PlayerStats> ().ShootSpeed) {
 			// Reset before spawning so only one bullet fires per cooldown.
 			gameObject.GetComponent<PlayerStats> ().ShootCurrentSpeed = 0;
-			GameObject tmp = Instantiate (Bullet, towerPistol.position, new Quaternion (0, 0, 0, 0)) as GameObject;
-			tmp.GetComponent<Rigidbody2D> ().AddRelativeForce (towerObj.up * Time.deltaTime * 1.2f, ForceMode2D.Impulse);
+			GameObject tmp = Instantiate (Bullet, towerPistol.position, Quaternion.identity) as GameObject;
+			tmp.GetComponent<Rigidbody2D> ().AddRelativeForce (towerObj.up * Time.fixedDeltaTime * 1.2f, ForceMode2D.Impulse);
 			// control marks bullets fired by the local player so kills award exp.
 			tmp.GetComponent<Bullet> ().setBullet (control, gameObject.GetComponent<PlayerStats> ().ShootDMG);
 			// Bullets still alive after one second are removed.

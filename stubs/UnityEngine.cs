@@ -167,6 +167,7 @@ namespace UnityEngine {
 
 	public class MonoBehaviour : Component {
 		public void StartCoroutine (IEnumerator routine) { Engine.Resume (this, routine); }
+		public void StopAllCoroutines () { Engine.routines.RemoveAll (r => r.owner == this); }
 	}
 
 	public class WaitForSeconds {
@@ -176,7 +177,7 @@ namespace UnityEngine {
 	}
 
 	public static class Time {
-		public const float deltaTime = 0.02f;
+		public const float deltaTime = 0.02f, fixedDeltaTime = 0.02f;
 	}
 
 	public static class Random {
@@ -307,14 +308,10 @@ namespace UnityEngine {
 		public static string loadedLevelName { get; private set; }
 
 		public static void LoadLevel (string name) {
-			if (!Engine.Scenes.TryGetValue (name, out var build)) {
-				Debug.LogError ("Scene '" + name + "' is not registered by the host");
-				return;
-			}
 			foreach (var g in GameObject.scene.ToArray ())
 				g.Kill ();
 			loadedLevelName = name;
-			build ();
+			Engine.Scenes [name] ();
 		}
 
 		// No browser here: the address is logged.
@@ -328,14 +325,13 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static void Log (object message) { Console.WriteLine (message); }
-		public static void LogError (object message) { Console.WriteLine ("Error: " + message); }
 	}
 
 	// The host's side, which Unity keeps to itself: the scenes it registers, its prefabs and the frame.
 	public static class Engine {
 		public static readonly Dictionary<string, Action> Scenes = new ();
 		internal static List<GameObject> doomed = new ();
-		static List<(MonoBehaviour owner, IEnumerator routine, double wake)> routines = new ();
+		internal static List<(MonoBehaviour owner, IEnumerator routine, double wake)> routines = new ();
 		static HashSet<(CircleCollider2D, CircleCollider2D)> contacts = new ();
 		static double now;
 
@@ -394,7 +390,7 @@ namespace UnityEngine {
 			try {
 				call ();
 			} catch (Exception e) {
-				Debug.LogError ((e as TargetInvocationException)?.InnerException ?? e);
+				Debug.Log ((e as TargetInvocationException)?.InnerException ?? e);
 			}
 		}
 	}

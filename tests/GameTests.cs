@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -102,19 +103,21 @@ public class GameTests : IDisposable {
 
 	[Fact]
 	public void SyncSendsThePositionTheTowerAngleAndTheStats () {
+		CultureInfo.CurrentCulture = new CultureInfo ("de-DE");
 		CF2Input.axes ["Mouse Y"] = 1;
 		var p = tank.transform.position;
-		Receive (line => line == "p/" + p.x + "/" + p.y + "/" + p.z + "/180]ps/0/0/100/100/10/55/");
+		Receive (line => line == FormattableString.Invariant ($"p/{p.x}/{p.y}/{p.z}/180]ps/0/0/100/100/10/55/"));
 	}
 
 	[Fact]
 	public void OtherPlayersArePlacedMovedGivenStatsAndRemoved () {
-		send.WriteLine ("pp/2/10/20/0");
-		Run (() => GameObject.Find ("Player2"));
+		CultureInfo.CurrentCulture = new CultureInfo ("de-DE");
+		send.Write ("pp/2/10/20/0\npp/3/1/2/0\n");
+		Run (() => GameObject.Find ("Player3"));
 		var other = GameObject.Find ("Player2");
-		send.WriteLine ("pp/2/11/21/0/45]ps/2/50/3/80/150/20/45");
-		Run (() => other.transform.position.x == 11);
-		Assert.Equal (new Vector3 (11, 21, 0), other.transform.position);
+		send.WriteLine ("pp/2/11.5/21/0/45]ps/2/50/3/80/150/20/45");
+		Run (() => other.transform.position.x == 11.5);
+		Assert.Equal (new Vector3 (11.5f, 21, 0), other.transform.position);
 		Assert.Equal (45, other.transform.GetChild (0).rotation.eulerAngles.z, 3);
 		var s = other.GetComponent<PlayerStats> ();
 		Assert.Equal ((50, 3, 80, 150, 20, 45f), (s.exp, s.lvl, s.health, s.maxHealth, s.ShootDMG, s.ShootSpeed));
@@ -247,10 +250,15 @@ public class GameTests : IDisposable {
 
 	[Fact]
 	public void DeathRequestsAnAdAndSpawnsANewTank () {
-		stats.health = -1;
+		stats.health = 0;
 		Frames (2);
 		Assert.False (tank);
 		Assert.Contains ("Appodeal.show 131", log.ToString ());
 		Assert.True (PlayerInput.thisObj);
+		Thread.Sleep (100);
+		lines.Clear ();
+		Frames (10);
+		Thread.Sleep (100);
+		Assert.InRange (lines.Count, 1, 10);
 	}
 }
