@@ -78,12 +78,12 @@ public class PlayerInput : MonoBehaviour
 		if (gameObject.GetComponent<PlayerStats> ().ShootCurrentSpeed >= gameObject.GetComponent<PlayerStats> ().ShootSpeed) {
 			// Reset before spawning so only one bullet fires per cooldown.
 			gameObject.GetComponent<PlayerStats> ().ShootCurrentSpeed = 0;
-			GameObject tmp = Instantiate (Bullet, towerPistol.position, Quaternion.identity) as GameObject;
-			tmp.GetComponent<Rigidbody2D> ().AddRelativeForce (towerObj.up * Time.fixedDeltaTime * 1.2f, ForceMode2D.Impulse);
+			GameObject bullet = Instantiate (Bullet, towerPistol.position, Quaternion.identity) as GameObject;
+			bullet.GetComponent<Rigidbody2D> ().AddRelativeForce (towerObj.up * Time.fixedDeltaTime * 1.2f, ForceMode2D.Impulse);
 			// control marks bullets fired by the local player so kills award exp.
-			tmp.GetComponent<Bullet> ().setBullet (control, gameObject.GetComponent<PlayerStats> ().ShootDMG);
+			bullet.GetComponent<Bullet> ().setBullet (control, gameObject.GetComponent<PlayerStats> ().ShootDMG);
 			// Bullets still alive after one second are removed.
-			StartCoroutine (timerButtel (tmp));
+			StartCoroutine (timerBullet (bullet));
 		}
 	}
 	
@@ -93,7 +93,7 @@ public class PlayerInput : MonoBehaviour
 		yield return null;
 	}
 	
-	IEnumerator timerButtel (GameObject bullet)
+	IEnumerator timerBullet (GameObject bullet)
 	{
 		yield return new WaitForSeconds (1f);
 		if (bullet != null) {
