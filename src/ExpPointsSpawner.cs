@@ -23,8 +23,7 @@ public class ExpPointsSpawner : MonoBehaviour
 	{
 		// Adds at most one point per call until MaxObject is reached.
 		if (ObjectsNumber < MaxObject) {
-			// Integer offset within the spawner's scale; width 10 gives -5 to 4, as the max is
-			// excluded.
+			// Integer offset within the spawner's scale; width 10 gives -5 to 4, as the max is excluded.
 			Vector3 pos = DetectGround (transform.position + new Vector3 (Random.Range (-(int)(transform.localScale.x / 2), (int)(transform.localScale.x / 2)), Random.Range ((int)(-transform.localScale.y / 2), (int)(transform.localScale.y / 2)), 0));
 			pos.z += 1;
 			Instantiate (Objectman [indexSpawn], pos, Quaternion.identity);

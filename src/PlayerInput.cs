@@ -45,8 +45,7 @@ public class PlayerInput : MonoBehaviour
 	private IEnumerator CUpdate ()
 	{
 		if (gameObject.GetComponent<PlayerStats> ().ShootCurrentSpeed < gameObject.GetComponent<PlayerStats> ().ShootSpeed) {
-			// The cooldown refills about 100 per second, so a ShootSpeed of 50 is ready after 0.5
-			// s.
+			// The cooldown refills about 100 per second, so a ShootSpeed of 50 is ready after 0.5 s.
 			gameObject.GetComponent<PlayerStats> ().ShootCurrentSpeed += Time.deltaTime * 100;
 		}
 		if (control) {
