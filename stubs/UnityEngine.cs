@@ -177,7 +177,7 @@ namespace UnityEngine {
 	}
 
 	public static class Time {
-		public const float deltaTime = 0.02f, fixedDeltaTime = 0.02f;
+		public const float deltaTime = 0.02f, fixedDeltaTime = deltaTime;
 	}
 
 	public static class Random {
